@@ -1,14 +1,17 @@
 -- Sample data: hospital 370101, whose sd_hospital password (Hosp2026pw) is kept enciphered in XT_DBMS00;
--- the system HIS (password login) and CARD (another login type); the employees
--- ZHANGSAN/pass1001, LISI/pass1002 (super password super1002), WANGWU/pass1003 (signature group
--- password sign1003) and ZHAOLIU, a legacy employee with no YHKL00.
+-- the system HIS (password login), CARD (another login type) and OLD (MMXSF0 '-1': passwords checked on
+-- DLMM00 alone); the employees ZHANGSAN/pass1001 (on OLD old1001), LISI/pass1002 (super password
+-- super1002), WANGWU/pass1003 (signature group password sign1003) and ZHAOLIU, a legacy employee with no
+-- YHKL00 and an empty DLMM00 (signature group password sign1004).
 INSERT INTO XT_YYXX00 VALUES ('370101', 'PDY370101', '示例医院');
 INSERT INTO XT_DBMS00 VALUES ('SD_HOSPITAL', NULL, 'B32FCEDFBEDE104E====3B0049C5BA85BB50361D548E42D24368++++', '1');
 INSERT INTO XT_YYXT00 VALUES ('HIS', '0', '1');
 INSERT INTO XT_YYXT00 VALUES ('CARD', '1', '1');
-INSERT INTO BM_YGBM00 VALUES (1001, 'ZHANGSAN', '9B69CEA177F0F61F9B01474BF23CAA76', NULL, NULL, '1');
+INSERT INTO XT_YYXT00 VALUES ('OLD', '0', '-1');
+INSERT INTO BM_YGBM00 VALUES (1001, 'ZHANGSAN', '9B69CEA177F0F61F9B01474BF23CAA76', 'old1001', NULL, '1');
 INSERT INTO BM_YGBM00 VALUES (1002, 'LISI', '54D5A2DBB5ADB2FA44F6E4707B94547C', NULL, '0AC1D110797815FD61BDF8C41C203C64', '1');
 INSERT INTO BM_YGBM00 VALUES (1003, 'WANGWU', 'D42E90642ED8346BF751F8DA2CCE1C09', NULL, NULL, '1');
 INSERT INTO BM_YGBM00 VALUES (1004, 'ZHAOLIU', NULL, NULL, NULL, '1');
 INSERT INTO ZS_YSZ000 VALUES (1, '1');
 INSERT INTO ZS_YSZMX0 VALUES (1, '1', 1003, 'SIGN1003');
+INSERT INTO ZS_YSZMX0 VALUES (1, '1', 1004, 'SIGN1004');

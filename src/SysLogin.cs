@@ -273,7 +273,7 @@ namespace Start.Common.SysLogin
 					if (DLMM.Trim() == "<LEGACY_PASSWORD>")
 						pwd = "";
 					else
-						pwd = "";
+						pwd = DLMM;
 					YHKL = PassWord;   
 				}
 			
@@ -281,7 +281,7 @@ namespace Start.Common.SysLogin
 
 				if (pwd.Trim() != YHKL.Trim()) 
 				{
-					if ((pwd.Trim() != YHZMM.Trim()))
+					if (IS_ALGORITHMIC_UPGRADE == "1" || (pwd.Trim() != YHZMM.Trim()))
 					{
 						try
 						{
@@ -310,7 +310,7 @@ namespace Start.Common.SysLogin
 				ret = YGBH;
 				if (MMXSF0 != "-1" && MMXSF0 != "1")
 				     OracleConn.ExecuteNoneQuery("UPDATE XT_YYXT00 SET MMXSF0='1' where XTDM00='" + QuoteSql(SystemCode) + "'");
-				if (IS_ALGORITHMIC_UPGRADE == "1" && MMXSF0 != "-1")
+				if (IS_ALGORITHMIC_UPGRADE == "1" && MMXSF0 != "-1" && UserType == "0")
 				{
 					string NewPassWord;
 					string showStr;

@@ -52,11 +52,23 @@ namespace Start.Common.SysLogin.Tests
 			Assert.Equal("1", userType);
 		}
 
+		[Fact]
+		public void LegacyPasswordIsCheckedOnDlmm00AndNotReplacedBySignatureGroupPassword()
+		{
+			string userType = "";
+			Assert.Equal(1001, LoginSys("ZHANGSAN", "old1001", "OLD", ref userType));
+			Assert.Equal("0", userType);
+			Assert.Equal(1004, LoginSys("ZHAOLIU", "sign1004", "HIS", ref userType));
+			Assert.Equal("1", userType);
+		}
+
 		[Theory]
 		[InlineData("ZHANGSAN", "wrong", "HIS", "输入密码错误!")]
 		[InlineData("NOBODY", "pass1001", "HIS", "用户名错误!")]
 		[InlineData("ZHANGSAN", "pass1001", "NONE", "打开表医院系统失败!")]
 		[InlineData("ZHANGSAN", "pass1001", "CARD", "登陆类型错误!")]
+		[InlineData("ZHANGSAN", "", "OLD", "输入密码错误!")]
+		[InlineData("LISI", "anything", "OLD", "输入密码错误!")]
 		public void LoginSysRefuses(string user, string passWord, string systemCode, string message)
 		{
 			string userType = "";
