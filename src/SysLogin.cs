@@ -363,7 +363,7 @@ namespace Start.Common.SysLogin
 				throw new System.Exception("第一次连接数据库失败! "+ e.Message);
 			}
 
-            string UserName = MyP1 + "@" + User + ":" + EnPassWord(0, PassWord);
+            string UserName = MyP1 + "@" + User;
 
 			string sql;
 			DataSet dataset = null;

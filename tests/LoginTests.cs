@@ -36,6 +36,7 @@ namespace Start.Common.SysLogin.Tests
 			Assert.Equal("0", userType);
 			Assert.Equal(System.Data.ConnectionState.Open, connection.State);
 			Assert.Equal(1, CountSessions("SID000 = userenv('SESSIONID')"));
+			Assert.Equal(0, CountSessions("BZ0000 like '%" + SysLogin.EnPassWord(0, "pass1001") + "'"));
 			int sessions = CountSessions("1 = 1");
 			Assert.Equal(1003, SysLogin.LoginSys(ref connection, ref command, "WANGWU", "pass1003", "HIS", "test", ref userType, DataSource));
 			Assert.Equal(sessions, CountSessions("1 = 1"));
