@@ -44,19 +44,13 @@ namespace Start.Common.SysLogin.Tests
 		}
 
 		[Fact]
-		public void SuperAndSignatureGroupPasswordsGiveTheirUserTypes()
+		public void SuperSignatureGroupAndLegacyPasswordsGiveTheirUserTypes()
 		{
 			string userType = "";
 			Assert.Equal(1002, LoginSys("LISI", "super1002", "HIS", ref userType));
 			Assert.Equal("2", userType);
 			Assert.Equal(1003, LoginSys("WANGWU", "sign1003", "HIS", ref userType));
 			Assert.Equal("1", userType);
-		}
-
-		[Fact]
-		public void LegacyPasswordIsCheckedOnDlmm00AndNotReplacedBySignatureGroupPassword()
-		{
-			string userType = "";
 			Assert.Equal(1001, LoginSys("ZHANGSAN", "old1001", "OLD", ref userType));
 			Assert.Equal("0", userType);
 			Assert.Equal(1004, LoginSys("ZHAOLIU", "sign1004", "HIS", ref userType));
