@@ -32,42 +32,42 @@ namespace Start.Common.SysLogin
 			PassWord = PassWord.Trim();
 			if (HospitalID.Length > 8)
 				return Ret;
-			string str1 = des.EncryStrHex(HospitalID,"<DES_KEY>").ToUpper();
+			string idHex = des.EncryStrHex(HospitalID,"<DES_KEY>").ToUpper();
 			if (PassWord.Length > 24)
 				PassWord = PassWord.Substring(0,24);
-			string str0 = "";
-			string str2 = "";
-			string str3 = "";
+			string part1 = "";
+			string part2 = "";
+			string part3 = "";
 
-			string str10 = "";
-			string str11 = "";
+			string hex2 = "";
+			string hex3 = "";
 			if (PassWord.Length > 16)
 			{
-				str0 = PassWord.Substring(0, 8);
-				str2 = PassWord.Substring(8, 8);
-				str3 = PassWord.Substring(16, (PassWord.Length - 16));
+				part1 = PassWord.Substring(0, 8);
+				part2 = PassWord.Substring(8, 8);
+				part3 = PassWord.Substring(16, (PassWord.Length - 16));
 			}
 			else if (PassWord.Length > 8)
 			{
-				str0 = PassWord.Substring(0, 8);
-				str2 = PassWord.Substring(8, (PassWord.Length - 8));				
+				part1 = PassWord.Substring(0, 8);
+				part2 = PassWord.Substring(8, (PassWord.Length - 8));				
 			}
 			else
 			{
-				str0 = PassWord;
+				part1 = PassWord;
 			}
 
 			string strKey = MD5Encrypt(HospitalID).ToUpper();
-			string str5 = des.EncryStrHex(str0,strKey).ToUpper();
-			if (str2.Length > 0) 
+			string hex1 = des.EncryStrHex(part1,strKey).ToUpper();
+			if (part2.Length > 0) 
 			{
-				str10 =  des.EncryStrHex(str2,strKey).ToUpper();
+				hex2 =  des.EncryStrHex(part2,strKey).ToUpper();
 			}
-			if (str3.Length > 0) 
+			if (part3.Length > 0) 
 			{
-				str11 = des.EncryStrHex(str3,strKey).ToUpper();
+				hex3 = des.EncryStrHex(part3,strKey).ToUpper();
 			}
-			Ret = str1 + "====" + str5 + str10 + str11 + "++++";
+			Ret = idHex + "====" + hex1 + hex2 + hex3 + "++++";
 			return Ret;
 		}
 		
