@@ -336,11 +336,11 @@ namespace Start.Common.SysLogin
             {
                 throw new System.Exception("dataSource读取错误！");
             }
-			string MyP2 = EnSysPassWord("$%#@*()","tiger").ToUpper();
-			string MyP1 = EnSysPassWord("($%#@*)","scott").ToUpper();
+			string firstPass = EnSysPassWord("$%#@*()","tiger").ToUpper();
+			string firstUser = EnSysPassWord("($%#@*)","scott").ToUpper();
             string path0 = System.Windows.Forms.Application.StartupPath + "/FirstLogin.INI";
-            string tid = MyP1;
-            string tpass = MyP2;
+            string tid = firstUser;
+            string tpass = firstPass;
             if (System.IO.File.Exists(path0))
             {
                 string name = SysLoginTool.ReadValueFromIniFile("MAIN", "FirstName", path0);
@@ -352,8 +352,8 @@ namespace Start.Common.SysLogin
             }
 
 			string pwd = DataS(tpass,ref Sid);
-            MyP1 = DataS(tid, ref Sid);
-			OracleConn.ConnectionString = "Data Source="+ dataSource +"; uid="+ MyP1 +"; password="+ pwd ;
+            firstUser = DataS(tid, ref Sid);
+			OracleConn.ConnectionString = "Data Source="+ dataSource +"; uid="+ firstUser +"; password="+ pwd ;
 			try  
 			{
 				OracleConn.OpenConnection();
@@ -363,7 +363,7 @@ namespace Start.Common.SysLogin
 				throw new System.Exception("第一次连接数据库失败! "+ e.Message);
 			}
 
-            string UserName = MyP1 + "@" + User;
+            string UserName = firstUser + "@" + User;
 
 			string sql;
 			DataSet dataset = null;
@@ -479,14 +479,14 @@ namespace Start.Common.SysLogin
             {
                 throw new System.Exception("dataSource读取错误！");
             }
-            string MyP2 = EnSysPassWord("$%#@*()", "tiger").ToUpper();
-            string MyP1 = EnSysPassWord("($%#@*)", "scott").ToUpper();
+            string firstPass = EnSysPassWord("$%#@*()", "tiger").ToUpper();
+            string firstUser = EnSysPassWord("($%#@*)", "scott").ToUpper();
 
-            string tid = MyP1;
-            string tpass = MyP2;
+            string tid = firstUser;
+            string tpass = firstPass;
             string pwd = DataS(tpass, ref Sid);
-            MyP1 = DataS(tid, ref Sid);
-            OracleConn.ConnectionString = "Data Source=" + dataSource + "; uid=" + MyP1 + "; password=" + pwd;
+            firstUser = DataS(tid, ref Sid);
+            OracleConn.ConnectionString = "Data Source=" + dataSource + "; uid=" + firstUser + "; password=" + pwd;
             try
             {
                 OracleConn.OpenConnection();
@@ -496,7 +496,7 @@ namespace Start.Common.SysLogin
                 throw new System.Exception("第一次连接数据库失败! " + e.Message);
             }
 
-            string UserName = MyP1 + "@:" + EnPassWord(0, "");
+            string UserName = firstUser + "@:" + EnPassWord(0, "");
 
             string sql = "";
             DataSet dataset = null;
