@@ -160,14 +160,13 @@ namespace Start.Common.SysLogin
         {
             try
             {
-                int id = 0;
                 Login(SystemCode, SYSTITLE, dataSource, ref connStr);
                 if (string.IsNullOrEmpty(connStr))
                 {
                     throw new Exception("获取连接串失败!");
                 }
 
-                return id;
+                return 0;
             }
             catch (System.Exception error)
             {
@@ -189,7 +188,7 @@ namespace Start.Common.SysLogin
 			{
 				dataset = OracleConn.ExecuteDataSet(sql);
              }
-             catch (System.Exception e)
+             catch (System.Exception)
              {
                  try
                  {
@@ -701,7 +700,6 @@ namespace Start.Common.SysLogin
                 CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateEncryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
                 cStream.Write(inputByteArray, 0, inputByteArray.Length);
                 cStream.FlushFinalBlock();
-                byte[] ret = mStream.ToArray();
                 return Convert.ToBase64String(mStream.ToArray());
             }
             catch
