@@ -595,7 +595,7 @@ namespace Start.Common.SysLogin
 				string ip = "";
 				foreach (IPAddress address in myEntry.AddressList)
 				{
-					if (address.AddressFamily.ToString()== ProtocolFamily.InterNetwork.ToString())
+					if (address.AddressFamily == AddressFamily.InterNetwork)
 					{
 						ip = address.ToString();
 						break;
